@@ -215,7 +215,10 @@ namespace TifCombine
 		{
 			try
 			{
-				foreach(string pathname in Directory.GetFiles(dir))
+				// Sorted by name, so each group's pages sit together in order on any file system.
+				string[] pathnames = Directory.GetFiles(dir);
+				Array.Sort(pathnames, StringComparer.OrdinalIgnoreCase);
+				foreach(string pathname in pathnames)
 				{
 					// Only files whose names end in a digit are collected, such as doc.001 but not
 					// doc.tif.
