@@ -10,6 +10,8 @@ public class CompactLibraryTests
 	[InlineData(@"C:\Program Files\app.cfg", @"C:\Progra~1\app.cfg")]
 	[InlineData(@"C:\Projects\app.cfg", @"C:\Projec~1\app.cfg")]
 	[InlineData(@"C:\Project\app.cfg", @"C:\Project\app.cfg")]
+	[InlineData(@"C:\Program Files\readme", @"C:\Progra~1\readme")]
+	[InlineData(@"C:\my.dir\Projects\app.cfg", @"C:\my.dir\Projec~1\app.cfg")]
 	public void MakeDosCompatible_ShortensPartsOfEightOrMore(string path, string expected)
 	{
 		Assert.Equal(expected, library.fncMakeDosCompatible(path));

@@ -1,11 +1,12 @@
 using System;
+using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using System.Windows.Forms;
-using Atalasoft.Imaging;
 using BitMiracle.LibTiff.Classic;
 using TifCombine;
 using Xunit;
@@ -14,9 +15,19 @@ public class Form1Tests : IDisposable
 {
 	readonly string root = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName;
 	readonly Form1 form = new Form1();
+	readonly List<string> captions = new List<string>();
+	volatile bool done;
+
+	public Form1Tests()
+	{
+		form.Show();
+		new Thread(CloseMessageBoxes) { IsBackground = true }.Start();
+	}
 
 	public void Dispose()
 	{
+		done = true;
+		Control.CheckForIllegalCrossThreadCalls = false;
 		form.Dispose();
 		Directory.Delete(root, true);
 	}
@@ -47,14 +58,37 @@ public class Form1Tests : IDisposable
 		Call("scanDir", dir);
 	}
 
-	/// <summary>What button2_Click does, with go run on this thread.</summary>
-	void Go()
+	/// <summary>Clicks Go, more than once if asked, and runs the form's messages until the go thread is done.</summary>
+	void Go(int clicks = 1)
 	{
-		ListView list = (ListView)Field("lvw1");
-		Set("currImage", list.Items[0].Text);
-		Set("ImgCol", new ImageCollection());
-		((ProgressBar)Field("pb1")).Maximum = list.Items.Count;
-		Call("go");
+		for (int click = 0; click < clicks; click++)
+			((Button)Field("button2")).PerformClick();
+		while (!form.Enabled)
+			Application.DoEvents();
+	}
+
+	/// <summary>Closes each message box the program opens, as a user would, and notes its caption.</summary>
+	void CloseMessageBoxes()
+	{
+		HashSet<Form> seen = new HashSet<Form>();
+		while (!done)
+		{
+			try
+			{
+				foreach (Form box in Application.OpenForms.Cast<Form>().ToArray())
+					if (!(box is Form1) && box.IsHandleCreated && seen.Add(box))
+					{
+						lock (captions)
+							captions.Add(box.Text);
+						box.BeginInvoke(new MethodInvoker(box.Close));
+					}
+			}
+			catch (InvalidOperationException)
+			{
+				// The list of forms changed while it was read.
+			}
+			Thread.Sleep(50);
+		}
 	}
 
 	/// <summary>The first byte of each page, checking every page is Group 4.</summary>
@@ -106,9 +140,14 @@ public class Form1Tests : IDisposable
 		Page("doc.001", Color.Black);
 		Check("chkSame");
 		Scan(root);
+		// As under a debugger on Windows, a control touched from another thread throws. Mono's
+		// message boxes touch the form too, so only a run without one can check this.
+		Control.CheckForIllegalCrossThreadCalls = true;
 
-		Go();
+		// The second click comes while the first run goes on.
+		Go(clicks: 2);
 
+		Assert.Empty(captions);
 		Assert.Equal(new byte[] { 0xFF, 0 }, FirstBytes(Path.Combine(root, "doc.tif")));
 		Assert.Single(FirstBytes(Path.Combine(root, "other.tif")));
 	}
@@ -125,6 +164,47 @@ public class Form1Tests : IDisposable
 
 		Assert.Single(FirstBytes(Path.Combine(target, "doc.tif")));
 		Assert.False(File.Exists(Path.Combine(root, "doc.tif")));
+	}
+
+	[Fact]
+	public void Go_WithNothingListedOrNoTarget_WritesNothing()
+	{
+		Go();
+
+		Page("doc.001", Color.White);
+		Page("other.001", Color.White);
+		Scan(root);
+		// A name without a folder is saved in the working directory.
+		string workingDirectory = Environment.CurrentDirectory;
+		Environment.CurrentDirectory = root;
+		Go();
+		Environment.CurrentDirectory = workingDirectory;
+
+		Assert.Equal(new[] { "No Target Directory" }, captions);
+		Assert.Empty(Directory.GetFiles(root, "*.tif"));
+	}
+
+	[Fact]
+	public void Go_UnreadablePageOrTarget_ShowsTheErrorAndWritesNothing()
+	{
+		string bad = Path.Combine(root, "bad.001");
+		File.WriteAllText(bad, "not a page");
+		Check("chkSame");
+		Scan(root);
+		Go();
+
+		Assert.Equal(new[] { "Error in loop" }, captions);
+		Assert.False(File.Exists(Path.Combine(root, "bad.tif")));
+
+		captions.Clear();
+		File.Delete(bad);
+		Page("doc.001", Color.White);
+		Check("chkRec");
+		((CheckBox)Field("chkSame")).Checked = false;
+		Set("tDir", Path.Combine(root, "missing"));
+		Go();
+
+		Assert.Equal(new[] { "Error saving" }, captions);
 	}
 
 	[Fact]

@@ -21,12 +21,15 @@ namespace Compact
             string outStr = "";
             const string stChar = @"\";
             string compFullExt;
-            // The extension is taken after the last dot, but the name is cut at the first dot, so
-            // any middle parts of a multi-dot name are dropped.
-            compFullExt = this.fncGetExtension(inputString);
+            // Only the file name is split at dots, so a dot in a folder name is kept. Its extension is
+            // taken after the last dot, but the name is cut at the first dot, so any middle parts of
+            // a multi-dot name are dropped. A name without a dot gets no extension.
+            string dirPart = this.fncGetDirectory(inputString);
+            string namePart = inputString.Substring(dirPart.Length);
+            compFullExt = this.fncGetExtension(namePart);
 
             char[] sep = stChar.ToCharArray();
-            string[] tmpList = this.fncRemoveExt(inputString).Split(sep);
+            string[] tmpList = (dirPart + this.fncRemoveExt(namePart)).Split(sep);
             foreach (string f in tmpList)
             {
                 if (f.Length >= 8)
@@ -42,7 +45,8 @@ namespace Compact
             }
             // Removes the backslash appended after the last part.
             outStr = outStr.Remove(outStr.Length - 1, 1);
-            outStr = outStr + "." + compFullExt;
+            if (this.fncContains(namePart, '.'))
+                outStr = outStr + "." + compFullExt;
             return outStr;
         }
 

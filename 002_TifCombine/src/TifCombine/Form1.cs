@@ -269,6 +269,17 @@ namespace TifCombine
 
 		private void button2_Click(object sender, System.EventArgs e)
 		{
+			// Go needs listed pages and a folder to write to.
+			if (lvw1.Items.Count == 0)
+				return;
+			if (!chkSame.Checked && tDir == null)
+			{
+				MessageBox.Show("Choose a Target Directory or tick Rename to same directory.", "No Target Directory", MessageBoxButtons.OK, MessageBoxIcon.Information);
+				return;
+			}
+			// The go thread reads the list, the folders and the boxes, so the form takes no input
+			// until it ends.
+			this.Enabled = false;
 			pb1.Value = 0;
 			currImage = lvw1.Items[0].Text;
 			ImgCol = new ImageCollection();
@@ -290,7 +301,7 @@ namespace TifCombine
 				{
 					foreach (ListViewItem lvi in lvw1.Items)
 					{
-						pb1.PerformStep();
+						Invoke(new MethodInvoker(pb1.PerformStep));
 						// Pages are grouped by folder plus file name without extension, so
 						// C:\scan\doc.001 and C:\scan\doc.002 both have the key C:\scan\doc. A
 						// group is saved only when the key changes, so its pages must sit next to
@@ -318,14 +329,17 @@ namespace TifCombine
 									else if (!chkInc.Checked)
 									{
 										// Yes saves under a numbered name, No overwrites the file,
-										// and Cancel leaves the loop.
+										// and Cancel leaves the loop without saving the group.
 										DialogResult dialogResult = MessageBox.Show(string.Format("File: {0} already exists, increment file name?", curDir + Path.GetFileNameWithoutExtension(currImage) + ".tif"), "File Exists", MessageBoxButtons.YesNoCancel, MessageBoxIcon.Question, MessageBoxDefaultButton.Button1);
 										if (dialogResult==DialogResult.Yes)
 											func = true;
 										else if (dialogResult == DialogResult.No)
 											ImgCol.Save(curDir + Path.GetFileNameWithoutExtension(currImage)+".tif", te, null);
 										else if (dialogResult == DialogResult.Cancel)
+										{
+											ImgCol.Clear();
 											return;
+										}
 									}
 									if (func)
 									{
@@ -356,43 +370,58 @@ namespace TifCombine
 			finally
 			{
 				// The loop saves a group only when the next key differs, so the last group is
-				// saved here. A finally block runs on every exit from the loop, including Cancel
-				// and errors.
-				if (chkSame.Checked)
-					curDir = Path.GetDirectoryName(currImage) + "\\";
-				else if (tDir != null)
+				// saved here. A finally block runs on every exit from the loop; after Cancel, or when
+				// the group's first page could not be read, the collection is empty and nothing is
+				// saved.
+				try
 				{
-					curDir = tDir;
-					if (!curDir.EndsWith(@"\"))
-						curDir += @"\";
-				}
+					if (ImgCol.Count > 0)
+					{
+						if (chkSame.Checked)
+							curDir = Path.GetDirectoryName(currImage) + "\\";
+						else if (tDir != null)
+						{
+							curDir = tDir;
+							if (!curDir.EndsWith(@"\"))
+								curDir += @"\";
+						}
 
-				if (File.Exists(curDir + Path.GetFileNameWithoutExtension(currImage) + ".tif"))
-				{
-					bool func = false;
-					if (chkInc.Checked)
-						func = true;
-					else if (!chkInc.Checked)
-					{
-						DialogResult dialogResult = MessageBox.Show(string.Format("File: {0} already exists, increment file name?", curDir + Path.GetFileNameWithoutExtension(currImage) + ".tif"), "File Exists", MessageBoxButtons.YesNoCancel, MessageBoxIcon.Question, MessageBoxDefaultButton.Button1);
-						if (dialogResult==DialogResult.Yes)
-							func = true;
-						else if (dialogResult == DialogResult.No)
+						if (File.Exists(curDir + Path.GetFileNameWithoutExtension(currImage) + ".tif"))
+						{
+							bool func = false;
+							if (chkInc.Checked)
+								func = true;
+							else if (!chkInc.Checked)
+							{
+								DialogResult dialogResult = MessageBox.Show(string.Format("File: {0} already exists, increment file name?", curDir + Path.GetFileNameWithoutExtension(currImage) + ".tif"), "File Exists", MessageBoxButtons.YesNoCancel, MessageBoxIcon.Question, MessageBoxDefaultButton.Button1);
+								if (dialogResult==DialogResult.Yes)
+									func = true;
+								else if (dialogResult == DialogResult.No)
+									ImgCol.Save(curDir + Path.GetFileNameWithoutExtension(currImage)+".tif", te, null);
+							}
+							if (func)
+							{
+								string nameFile = findAppend(curDir + Path.GetFileNameWithoutExtension(currImage), 1);
+								ImgCol.Save(nameFile + ".tif", te, null);
+							}
+						}
+						else
+						{
 							ImgCol.Save(curDir + Path.GetFileNameWithoutExtension(currImage)+".tif", te, null);
-					}
-					if (func)
-					{
-						string nameFile = findAppend(curDir + Path.GetFileNameWithoutExtension(currImage), 1);
-						ImgCol.Save(nameFile + ".tif", te, null);
+						}
 					}
 				}
-				else
+				catch(Exception ex)
 				{
-					ImgCol.Save(curDir + Path.GetFileNameWithoutExtension(currImage)+".tif", te, null);
+					MessageBox.Show("Error saving: " + ex.ToString(),"Error saving", MessageBoxButtons.OK, MessageBoxIcon.Error);
 				}
 				ImgCol.Clear();
-				pb1.Value = 0;
-				this.Activate();
+				Invoke(new MethodInvoker(delegate
+				{
+					pb1.Value = 0;
+					this.Enabled = true;
+					this.Activate();
+				}));
 			}
 		}
 		/// <summary>
