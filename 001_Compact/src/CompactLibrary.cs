@@ -19,17 +19,14 @@ namespace Compact
         public string fncMakeDosCompatible(string inputString)
         {
             string outStr = "";
-            const string stChar = @"\";
-            string compFullExt;
             // Only the file name is split at dots, so a dot in a folder name is kept. Its extension is
             // taken after the last dot, but the name is cut at the first dot, so any middle parts of
             // a multi-dot name are dropped. A name without a dot gets no extension.
             string dirPart = this.fncGetDirectory(inputString);
             string namePart = inputString.Substring(dirPart.Length);
-            compFullExt = this.fncGetExtension(namePart);
+            string compFullExt = this.fncGetExtension(namePart);
 
-            char[] sep = stChar.ToCharArray();
-            string[] tmpList = (dirPart + this.fncRemoveExt(namePart)).Split(sep);
+            string[] tmpList = (dirPart + this.fncRemoveExt(namePart)).Split('\\');
             foreach (string f in tmpList)
             {
                 if (f.Length >= 8)
@@ -55,10 +52,8 @@ namespace Compact
         /// </summary>
         public bool fncContains(string stFull, string stCont)            // Function checks whether one string contains another string.
         {
-            char[] stFullArray;
-            char[] stContArray;
-            stFullArray = stFull.ToCharArray();
-            stContArray = stCont.ToCharArray();
+            char[] stFullArray = stFull.ToCharArray();
+            char[] stContArray = stCont.ToCharArray();
             if (stFullArray.Length == 0 | stContArray.Length == 0)
             {
                 return false;
@@ -91,8 +86,7 @@ namespace Compact
                         {
                             return false;
                         }
-                        bool loopOut;
-                        loopOut = true;
+                        bool loopOut = true;
                         for (int j = 0; j < stContArray.Length; j++)     //Checks all subsequent characters in Full against all Cont characters.
                         {
                             if (stContArray[j] != stFullArray[i + j])
@@ -110,8 +104,7 @@ namespace Compact
 
         public bool fncContains(string stFull, char chCont)
         {
-            char[] stFullArray;
-            stFullArray = stFull.ToCharArray();
+            char[] stFullArray = stFull.ToCharArray();
             if (stFullArray.Length == 0)
             {
                 return false;
@@ -135,9 +128,7 @@ namespace Compact
         public string fncGetDirectory(string fileName)
         {
             string stReturn = "";
-            string stChar = @"\";
-            char[] sep = stChar.ToCharArray();
-            string[] tmpList = fileName.Split(sep);
+            string[] tmpList = fileName.Split('\\');
             for (int i = 0; i < tmpList.Length - 1; i++)
             {
                 stReturn += tmpList[i] + @"\";
@@ -152,9 +143,7 @@ namespace Compact
             string output = "";
             try
             {
-                string stChar = @".";
-                char[] sep = stChar.ToCharArray();
-                string[] tmpList = fileName.Split(sep);
+                string[] tmpList = fileName.Split('.');
                 output = tmpList[0];
             }
             catch (Exception e)
@@ -172,9 +161,7 @@ namespace Compact
             string output = "";
             try
             {
-                string stChar = @".";
-                char[] sep = stChar.ToCharArray();
-                string[] tmpList = fileName.Split(sep);
+                string[] tmpList = fileName.Split('.');
                 output = tmpList[tmpList.Length - 1];
             }
             catch (Exception e)
@@ -204,27 +191,18 @@ namespace Compact
             bool result = true;
             try
             {
-                char[] pBadStrings = new char[10];
-                string stbadStrings = ":\\/*?<>|\".";
-
-                pBadStrings = stbadStrings.ToCharArray();
+                char[] pBadStrings = ":\\/*?<>|\".".ToCharArray();
                 // Upper bound 8 stops before the dot, which is checked separately below.
                 for (int i = 0; i <= 8; i++)
                 {
-                    string tmpString;
-                    tmpString = fileName;
-                    string[] tmpList;
-                    tmpList = tmpString.Split(pBadStrings[i]);
+                    string[] tmpList = fileName.Split(pBadStrings[i]);
                     if (tmpList.Length >= 2)
                     {
                         result = false;
                     }
                 }
                 {
-                    string tmpString;
-                    tmpString = fileName;
-                    string[] tmpList;
-                    tmpList = tmpString.Split(pBadStrings[9]);
+                    string[] tmpList = fileName.Split(pBadStrings[9]);
                     // Splitting on the dot gives 3 or more parts only when there are at least two
                     // dots.
                     if (tmpList.Length >= 3)
@@ -249,9 +227,8 @@ namespace Compact
             {
                 // Seperate variables to store the characters that we're going to replace
                 // (a space) and to replace it with (an underscore):
-                string oldValue = " ";
-                char oldValueChar = oldValue.ToCharArray()[0];
-                char newValueChar = "_".ToCharArray()[0];
+                char oldValueChar = ' ';
+                char newValueChar = '_';
 
                 // Turn the string into a character array.  Replace all instances of the spaces
                 // with underscores:
@@ -287,9 +264,7 @@ namespace Compact
             {
                 string tmpString = workString.Substring(workString.Length - strLength);
                 string returnString = "";
-                string stChar = @"\";
-                char[] sep = stChar.ToCharArray();
-                string[] tmpList = tmpString.Split(sep);
+                string[] tmpList = tmpString.Split('\\');
                 for (int i = 1; i < tmpList.GetLength(0); i++)
                 {
                     returnString = returnString + @"\" + tmpList[i];
