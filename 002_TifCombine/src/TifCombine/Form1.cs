@@ -323,16 +323,16 @@ namespace TifCombine
 
 								if (File.Exists(curDir + Path.GetFileNameWithoutExtension(currImage) + ".tif" ))
 								{
-									bool func = false;
+									bool increment = false;
 									if (chkInc.Checked)
-										func = true;
+										increment = true;
 									else if (!chkInc.Checked)
 									{
 										// Yes saves under a numbered name, No overwrites the file,
 										// and Cancel leaves the loop without saving the group.
 										DialogResult dialogResult = MessageBox.Show(string.Format("File: {0} already exists, increment file name?", curDir + Path.GetFileNameWithoutExtension(currImage) + ".tif"), "File Exists", MessageBoxButtons.YesNoCancel, MessageBoxIcon.Question, MessageBoxDefaultButton.Button1);
 										if (dialogResult==DialogResult.Yes)
-											func = true;
+											increment = true;
 										else if (dialogResult == DialogResult.No)
 											ImgCol.Save(curDir + Path.GetFileNameWithoutExtension(currImage)+".tif", te, null);
 										else if (dialogResult == DialogResult.Cancel)
@@ -341,7 +341,7 @@ namespace TifCombine
 											return;
 										}
 									}
-									if (func)
+									if (increment)
 									{
 										string nameFile = findAppend(curDir + Path.GetFileNameWithoutExtension(currImage), 1);
 										ImgCol.Save(nameFile + ".tif", te, null);
@@ -388,18 +388,18 @@ namespace TifCombine
 
 						if (File.Exists(curDir + Path.GetFileNameWithoutExtension(currImage) + ".tif"))
 						{
-							bool func = false;
+							bool increment = false;
 							if (chkInc.Checked)
-								func = true;
+								increment = true;
 							else if (!chkInc.Checked)
 							{
 								DialogResult dialogResult = MessageBox.Show(string.Format("File: {0} already exists, increment file name?", curDir + Path.GetFileNameWithoutExtension(currImage) + ".tif"), "File Exists", MessageBoxButtons.YesNoCancel, MessageBoxIcon.Question, MessageBoxDefaultButton.Button1);
 								if (dialogResult==DialogResult.Yes)
-									func = true;
+									increment = true;
 								else if (dialogResult == DialogResult.No)
 									ImgCol.Save(curDir + Path.GetFileNameWithoutExtension(currImage)+".tif", te, null);
 							}
-							if (func)
+							if (increment)
 							{
 								string nameFile = findAppend(curDir + Path.GetFileNameWithoutExtension(currImage), 1);
 								ImgCol.Save(nameFile + ".tif", te, null);
